@@ -72,6 +72,7 @@ namespace NezBomber
         private Texture2D _fire_Texture;
         private Texture2D _fire_TextureX;
         private Texture2D _fire_TextureY;
+        private Texture2D _collectable_Texture;
 
         // Subtextures
         private List<Subtexture> _localPlayer_Down_Subtextures;
@@ -106,6 +107,7 @@ namespace NezBomber
             _tombstone_Texture            = content.Load<Texture2D>("Graphics/Objects/playerDead");
             _fire_TextureX                = content.Load<Texture2D>("Graphics/Objects/bombExplodeX");
             _fire_TextureY                = content.Load<Texture2D>("Graphics/Objects/bombExplodeY");
+            _collectable_Texture          = content.Load<Texture2D>("Graphics/Objects/collectable");
 
             // Name Sprites -- Will allow us to access everything related with the sprite
             _bomb_SubTextures             = Subtexture.subtexturesFromAtlas(_bomb_Texture, 16, 16);
@@ -358,6 +360,8 @@ namespace NezBomber
 
                         if (whatTile == Tile.Destructable)
                         {
+                            if (NezBomber.random.Next(2) == 0)
+                                dropCollectable(firePosition);
                             break;  // break out of for loop as fire can't go through destructibleBricks. 
                         }
                     }
@@ -367,6 +371,29 @@ namespace NezBomber
                     }
                 }
             }
+        }
+
+        // A collectable of a random kind on the tile of a burnt brick
+        private void dropCollectable(Vector2 _position)
+        {
+            string name = "Collectable" + _collectableNumber;
+            _collectableNumber++;
+
+            Ticker[] kinds =
+            {
+                new CollectableMoreFire(name, NezBomber.collectableTime, _position),
+                new CollectableLessFire(name, NezBomber.collectableTime, _position),
+                new CollectableMoreBombs(name, NezBomber.collectableTime, _position),
+                new CollectableLessBombs(name, NezBomber.collectableTime, _position),
+                new CollectableMoreSpeed(name, NezBomber.collectableTime, _position),
+                new CollectableLessSpeed(name, NezBomber.collectableTime, _position),
+                new CollectableReset(name, NezBomber.collectableTime, _position),
+            };
+            NezBomber.collectables.Add(kinds[NezBomber.random.Next(kinds.Length)]);
+
+            var collectable = createEntity(name, _position);
+            collectable.tag = NezBomber.tagCollectable;
+            collectable.addComponent(new Sprite(_collectable_Texture));
         }
 
         #region Tile Detectors
