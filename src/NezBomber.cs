@@ -69,7 +69,7 @@ namespace NezBomber
 
         // Networking
         public static object obj;
-        public static BinaryFormatter bfmt = new BinaryFormatter();
+        public static BinaryFormatter bfmt = new BinaryFormatter { Binder = new MessageBinder() };
         public static NetworkStream stream;
         public static string serverIP = "203.0.113.10";
         public static int port = 2048;

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -162,9 +164,14 @@ namespace NezBomber
         }
 
         [Fact]
-        public void GreetingIsAnsweredWithAResponse()
+        public void GreetingIsAnsweredWithAResponseAndOnlyMessagesAreRead()
         {
             Assert.IsType<Response>(NezBomber.obj);
+
+            var notAMessage = new MemoryStream();
+            _game.formatter.Serialize(notAMessage, new List<int> { 1 });
+            notAMessage.Position = 0;
+            Assert.Throws<SerializationException>(() => NezBomber.bfmt.Deserialize(notAMessage));
         }
 
         [Fact]

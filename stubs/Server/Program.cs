@@ -35,7 +35,7 @@ namespace NezBomber.Server
             var startLocations = new StartLocations(spawns);
             var drawBricks = new DrawBricks(Enumerable.Range(0, destructables).Select(i => random.Next(2)).ToArray());
 
-            var formatter = new BinaryFormatter();
+            var formatter = new BinaryFormatter { Binder = new MessageBinder() };
             var seated = new List<NetworkStream>();
             var listener = new TcpListener(IPAddress.Any, port);
             listener.Start();
@@ -78,7 +78,7 @@ namespace NezBomber.Server
         // Everything a player sends goes to every other player, until it leaves
         private static void relay(NetworkStream from, List<NetworkStream> seated)
         {
-            var formatter = new BinaryFormatter();
+            var formatter = new BinaryFormatter { Binder = new MessageBinder() };
             try
             {
                 while (true)
