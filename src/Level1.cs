@@ -54,6 +54,7 @@ namespace NezBomber
         // NetComms
         private Response response;
         private Thread rxThread;
+        private object _rxLock = new object();   // Held by the receiving thread and by update, as both change the bombs, moves and entities
 
         // Declare Song.
         private Song _backgroundMusic;
@@ -256,47 +257,51 @@ namespace NezBomber
                 {
                     object tmp = NezBomber.bfmt.Deserialize(NezBomber.stream);
 
-                    if(tmp is NewBomb)
+                    lock (_rxLock)
                     {
-                        NewBomb newServerBomb = tmp as NewBomb;
-                        NezBomber.bombPoints.Add(new Point(newServerBomb.x, newServerBomb.y));
+                        if(tmp is NewBomb)
+                        {
+                            NewBomb newServerBomb = tmp as NewBomb;
+                            NezBomber.bombPoints.Add(new Point(newServerBomb.x, newServerBomb.y));
 
-                        // Adding ticking bomb from client who just placed bomb
-                        float explosionPointX = newServerBomb.x * _tileMap.tileWidth + (_tileMap.tileWidth  * 0.5f);
-                        float explosionPointY = newServerBomb.y * _tileMap.tileHeight + (_tileMap.tileHeight * 0.5f);
-                        NezBomber.bombsTicking.Add(new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, new Vector2(explosionPointX, explosionPointY)));
+                            // Adding ticking bomb from client who just placed bomb
+                            float explosionPointX = newServerBomb.x * _tileMap.tileWidth + (_tileMap.tileWidth  * 0.5f);
+                            float explosionPointY = newServerBomb.y * _tileMap.tileHeight + (_tileMap.tileHeight * 0.5f);
+                            NezBomber.bombsTicking.Add(new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, new Vector2(explosionPointX, explosionPointY)));
 
-                        // Create Bomb Entity
-                        var bomb = createEntity("bomb" + _bombNumber, new Vector2(explosionPointX, explosionPointY));
-                        bomb.tag = NezBomber.tagBomb;
+                            // Create Bomb Entity
+                            var bomb = createEntity("bomb" + _bombNumber, new Vector2(explosionPointX, explosionPointY));
+                            bomb.tag = NezBomber.tagBomb;
                         
-                        // Create Bomb animation
-                        _bomb_Animation = bomb.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));
-                        _bomb_Animation.renderLayer = 0;
+                            // Create Bomb animation
+                            _bomb_Animation = bomb.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));
+                            _bomb_Animation.renderLayer = 0;
                         
-                        // Bomb
-                        LoadBombAnimations Ticker = new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
-                        _bomb_Animation.play(Bomb.Ticking);
+                            // Bomb
+                            LoadBombAnimations Ticker = new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
+                            _bomb_Animation.play(Bomb.Ticking);
 
-                        _bombNumber++;
-                    }
+                            _bombNumber++;
+                        }
 
-                    if(tmp is PlayerPosition)
-                    {
-                        PlayerPosition moveThis = tmp as PlayerPosition;
-                        NezBomber.moves.Add(moveThis); 
+                        if(tmp is PlayerPosition)
+                        {
+                            PlayerPosition moveThis = tmp as PlayerPosition;
+                            NezBomber.moves.Add(moveThis); 
+                        }
                     }
                 }
             }
         }
 
-        // Bomb timer
-        internal static Entity BasicBombTimer(List<Ticker> _timers, List<Entity> _entities)
+        // Bomb timer -- takes _deltaTime off every timer, then gives the entity of the first that ran out
+        internal static Entity BasicBombTimer(List<Ticker> _timers, List<Entity> _entities, float _deltaTime = 0)
         {
+            foreach (var ticker in _timers)
+                ticker.timer -= _deltaTime;
+
             for (int i = 0; i < _timers.Count; i++)
             {
-                _timers[i].timer -= Time.deltaTime;
-
                 if (_timers[i].timer <= 0)
                 {
                     foreach (var entity in _entities)
@@ -460,154 +465,157 @@ namespace NezBomber
         //
         public override void update()
         {
-            // Local Player Death
-            if (!NezBomber.isLocalPlayerDead)
+            lock (_rxLock)
             {
-                foreach (FireTicker tile in NezBomber.burningTiles)
+                // Local Player Death
+                if (!NezBomber.isLocalPlayerDead)
                 {
-                    Point firingTile = _tileMap.worldToTilePosition(tile.position);
-                    Point localPlayerTile = _tileMap.worldToTilePosition(NezBomber.localPlayer_Animation.transform.position);
-                    if (firingTile == localPlayerTile)
+                    foreach (FireTicker tile in NezBomber.burningTiles)
                     {
-                        SoundEffectInstance playerDead = _soundEffects[2].CreateInstance();
-                        playerDead.Volume -= 0.9f;
-                        playerDead.Play();
+                        Point firingTile = _tileMap.worldToTilePosition(tile.position);
+                        Point localPlayerTile = _tileMap.worldToTilePosition(NezBomber.localPlayer_Animation.transform.position);
+                        if (firingTile == localPlayerTile)
+                        {
+                            SoundEffectInstance playerDead = _soundEffects[2].CreateInstance();
+                            playerDead.Volume -= 0.9f;
+                            playerDead.Play();
 
-                        NezBomber.localPlayer_Animation.transform.entity.setPosition(new Vector2(0, 0));
-                        NezBomber.localPlayer_Animation.transform.entity.setScale(new Vector2(0, 0));
-                        NezBomber.isLocalPlayerDead = true;
+                            NezBomber.localPlayer_Animation.transform.entity.setPosition(new Vector2(0, 0));
+                            NezBomber.localPlayer_Animation.transform.entity.setScale(new Vector2(0, 0));
+                            NezBomber.isLocalPlayerDead = true;
                         
-                        var deadZone = createEntity("Tombstone", tile.position);
-                        var tomb = new Sprite(_tombstone_Texture);
-                        tomb.renderLayer = -3;
-                        deadZone.addComponent(tomb);
+                            var deadZone = createEntity("Tombstone", tile.position);
+                            var tomb = new Sprite(_tombstone_Texture);
+                            tomb.renderLayer = -3;
+                            deadZone.addComponent(tomb);
+                        }
                     }
-                }
 
-                // Check collectables
-                for (int i = 0; i < NezBomber.collectables.Count; i++)
-                {
-                    Ticker collect = NezBomber.collectables[i];
-                    Point collectTile = _tileMap.worldToTilePosition(collect.position);
-                    Point localPlayerTile = _tileMap.worldToTilePosition(NezBomber.localPlayer_Animation.transform.position);
-
-                    if (collectTile == localPlayerTile) // Player has walked over a collectable
+                    // Check collectables
+                    for (int i = 0; i < NezBomber.collectables.Count; i++)
                     {
-                        if (collect is CollectableMoreSpeed && NezBomber.moveSpeed < NezBomber.maxMoveSpeed)
-                        {
-                            NezBomber.moveSpeed += 40;
-                        }
-                        else if (collect is CollectableLessSpeed && NezBomber.moveSpeed > 40)
-                        {
-                            NezBomber.moveSpeed -= 40;
-                        }
-                        else if (collect is CollectableMoreBombs && NezBomber.localPlayerBombs < NezBomber.maxLocalPlayerBombs)
-                        {
-                            NezBomber.localPlayerBombs += 1;
-                        }
-                        else if (collect is CollectableLessBombs && NezBomber.maxLocalPlayerBombs > 1)
-                        {
-                            NezBomber.maxLocalPlayerBombs -= 1;
-                        }
-                        else if (collect is CollectableReset)
-                        {
-                            NezBomber.localPlayerBombs = 1;
-                            NezBomber.moveSpeed = 80;
-                            NezBomber.firePower = 2;
-                        }
-                        else if (collect is CollectableMoreFire && NezBomber.firePower < 5)
-                        {
-                            NezBomber.firePower += 1;
-                        }
-                        else if (collect is CollectableLessFire && NezBomber.firePower > 1)
-                        {
-                            NezBomber.firePower -= 1;
-                        }
+                        Ticker collect = NezBomber.collectables[i];
+                        Point collectTile = _tileMap.worldToTilePosition(collect.position);
+                        Point localPlayerTile = _tileMap.worldToTilePosition(NezBomber.localPlayer_Animation.transform.position);
 
-                        // Remove Collectable from List -- Remove from map
-                        List<Entity> collectables = entities.entitiesWithTag(NezBomber.tagCollectable);
-                        foreach (var collectible in collectables)
+                        if (collectTile == localPlayerTile) // Player has walked over a collectable
                         {
-                            if (collectible.name == collect.name)
+                            if (collect is CollectableMoreSpeed && NezBomber.moveSpeed < NezBomber.maxMoveSpeed)
                             {
-                                collectible.destroy();
-                                NezBomber.collectables.Remove(collect);
+                                NezBomber.moveSpeed += 40;
                             }
+                            else if (collect is CollectableLessSpeed && NezBomber.moveSpeed > 40)
+                            {
+                                NezBomber.moveSpeed -= 40;
+                            }
+                            else if (collect is CollectableMoreBombs && NezBomber.localPlayerBombs < NezBomber.maxLocalPlayerBombs)
+                            {
+                                NezBomber.localPlayerBombs += 1;
+                            }
+                            else if (collect is CollectableLessBombs && NezBomber.maxLocalPlayerBombs > 1)
+                            {
+                                NezBomber.maxLocalPlayerBombs -= 1;
+                            }
+                            else if (collect is CollectableReset)
+                            {
+                                NezBomber.localPlayerBombs = 1;
+                                NezBomber.moveSpeed = 80;
+                                NezBomber.firePower = 2;
+                            }
+                            else if (collect is CollectableMoreFire && NezBomber.firePower < 5)
+                            {
+                                NezBomber.firePower += 1;
+                            }
+                            else if (collect is CollectableLessFire && NezBomber.firePower > 1)
+                            {
+                                NezBomber.firePower -= 1;
+                            }
+
+                            // Remove Collectable from List -- Remove from map
+                            List<Entity> collectables = entities.entitiesWithTag(NezBomber.tagCollectable);
+                            foreach (var collectible in collectables)
+                            {
+                                if (collectible.name == collect.name)
+                                {
+                                    collectible.destroy();
+                                    NezBomber.collectables.Remove(collect);
+                                }
+                            }
+
+                            // Play collectable sound effect
+                            SoundEffectInstance award = _soundEffects[0].CreateInstance();
+                            award.Volume -= 0.8f;
+                            award.Play();
+                            break;   // Make sure it stop looking at collectables once player walks into one
                         }
-
-                        // Play collectable sound effect
-                        SoundEffectInstance award = _soundEffects[0].CreateInstance();
-                        award.Volume -= 0.8f;
-                        award.Play();
-                        break;   // Make sure it stop looking at collectables once player walks into one
                     }
-                }
 
-                if (Input.rightMouseButtonPressed)
-                {
-                    bool noBombs = true;
-                    Point playerTile = _tileMap.worldToTilePosition(NezBomber.localPlayer_Animation.transform.position);
-                    Console.WriteLine(playerTile);
-                    
-                    float xBomb = playerTile.X * _tileMap.tileWidth + (_tileMap.tileWidth * 0.5f);
-                    float yBomb = playerTile.Y * _tileMap.tileHeight + (_tileMap.tileHeight * 0.5f);
-
-                    Vector2 eTpositionBomb = new Vector2(xBomb, yBomb);
-                    foreach (var bomb in NezBomber.bombsTicking)
-                        if (bomb.position == eTpositionBomb)
-                            noBombs = false;    // Tile already occupied by bomb, therefore no bomb will be placed.
-
-                    if(noBombs && NezBomber.localPlayerBombs != 0)
+                    if (Input.rightMouseButtonPressed)
                     {
-                        NezBomber.localPlayerBombs--;
-                        var bombExample = createEntity("bomb" + _bombNumber, eTpositionBomb);
+                        bool noBombs = true;
+                        Point playerTile = _tileMap.worldToTilePosition(NezBomber.localPlayer_Animation.transform.position);
+                        Console.WriteLine(playerTile);
+                    
+                        float xBomb = playerTile.X * _tileMap.tileWidth + (_tileMap.tileWidth * 0.5f);
+                        float yBomb = playerTile.Y * _tileMap.tileHeight + (_tileMap.tileHeight * 0.5f);
 
-                        _sendingBomb = new NewBomb(playerTile, NezBomber.clientSetup.clientNumber);
-                        NezBomber.bfmt.Serialize(NezBomber.stream, _sendingBomb);  //Send packet to server
+                        Vector2 eTpositionBomb = new Vector2(xBomb, yBomb);
+                        foreach (var bomb in NezBomber.bombsTicking)
+                            if (bomb.position == eTpositionBomb)
+                                noBombs = false;    // Tile already occupied by bomb, therefore no bomb will be placed.
 
-                        // Bomb packet sent to server
-                        playerTile = new Point(_sendingBomb.x, _sendingBomb.y);
-                        NezBomber.bombPoints.Add(playerTile);
+                        if(noBombs && NezBomber.localPlayerBombs != 0)
+                        {
+                            NezBomber.localPlayerBombs--;
+                            var bombExample = createEntity("bomb" + _bombNumber, eTpositionBomb);
 
-                        bombExample.tag = NezBomber.tagBomb;
+                            _sendingBomb = new NewBomb(playerTile, NezBomber.clientSetup.clientNumber);
+                            NezBomber.bfmt.Serialize(NezBomber.stream, _sendingBomb);  //Send packet to server
 
-                        BombTicker bombTicker = (new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, eTpositionBomb));
-                        _bombNumber++;
-                        NezBomber.bombsTicking.Add(bombTicker);
-                        _bomb_Animation = bombExample.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));
-                        _bomb_Animation.renderLayer = 0;
-                        LoadBombAnimations Ticker = new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
+                            // Bomb packet sent to server
+                            playerTile = new Point(_sendingBomb.x, _sendingBomb.y);
+                            NezBomber.bombPoints.Add(playerTile);
 
-                        _bomb_Animation.play(Bomb.Ticking);
+                            bombExample.tag = NezBomber.tagBomb;
+
+                            BombTicker bombTicker = (new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, eTpositionBomb));
+                            _bombNumber++;
+                            NezBomber.bombsTicking.Add(bombTicker);
+                            _bomb_Animation = bombExample.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));
+                            _bomb_Animation.renderLayer = 0;
+                            LoadBombAnimations Ticker = new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
+
+                            _bomb_Animation.play(Bomb.Ticking);
+                        }
                     }
                 }
+
+                var bombProgress = BasicBombTimer(NezBomber.bombsTicking, entities.entitiesWithTag(NezBomber.tagBomb), Time.deltaTime);
+
+                while (bombProgress != null)
+                {
+                    bombExploded(bombProgress);
+                    bombProgress = BasicBombTimer(NezBomber.bombsTicking, entities.entitiesWithTag(NezBomber.tagBomb));
+                }
+
+                var explosionProgress = BasicBombTimer(NezBomber.burningTiles, entities.entitiesWithTag(NezBomber.tagExplosion), Time.deltaTime);
+
+                while (explosionProgress != null)
+                {
+                    explosionProgress.destroy();
+                    explosionProgress = BasicBombTimer(NezBomber.burningTiles, entities.entitiesWithTag(NezBomber.tagExplosion));
+                }
+
+                var collectObject = BasicBombTimer(NezBomber.collectables, entities.entitiesWithTag(NezBomber.tagCollectable), Time.deltaTime);
+
+                if (collectObject != null)
+                {
+                    collectObject.destroy();
+                    collectObject = null;
+                }
+
+                base.update();
             }
-
-            var bombProgress = BasicBombTimer(NezBomber.bombsTicking, entities.entitiesWithTag(NezBomber.tagBomb));
-
-            while (bombProgress != null)
-            {
-                bombExploded(bombProgress);
-                bombProgress = BasicBombTimer(NezBomber.bombsTicking, entities.entitiesWithTag(NezBomber.tagBomb));
-            }
-
-            var explosionProgress = BasicBombTimer(NezBomber.burningTiles, entities.entitiesWithTag(NezBomber.tagExplosion));
-
-            while (explosionProgress != null)
-            {
-                explosionProgress.destroy();
-                explosionProgress = BasicBombTimer(NezBomber.burningTiles, entities.entitiesWithTag(NezBomber.tagExplosion));
-            }
-
-            var collectObject = BasicBombTimer(NezBomber.collectables, entities.entitiesWithTag(NezBomber.tagCollectable));
-
-            if (collectObject != null)
-            {
-                collectObject.destroy();
-                collectObject = null;
-            }
-
-            base.update();
         }
     }
 }
