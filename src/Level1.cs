@@ -87,9 +87,9 @@ namespace NezBomber
         // Bomb animation
         private Sprite<Bomb> _bomb_Animation;
 
-        public bool enabled => ((IUpdatable)NezBomber.localPlayer_Animation).enabled;
+        public bool enabled => NezBomber.localPlayer_Animation.enabled;
 
-        public int updateOrder => ((IUpdatable)NezBomber.localPlayer_Animation).updateOrder;
+        public int updateOrder => NezBomber.localPlayer_Animation.updateOrder;
 
         public override void initialize()
         {
@@ -578,7 +578,7 @@ namespace NezBomber
 
                             bombExample.tag = NezBomber.tagBomb;
 
-                            BombTicker bombTicker = (new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, eTpositionBomb));
+                            BombTicker bombTicker = new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, eTpositionBomb);
                             _bombNumber++;
                             NezBomber.bombsTicking.Add(bombTicker);
                             _bomb_Animation = bombExample.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));

@@ -11,7 +11,7 @@ namespace NezBomber
             List<Subtexture> _bomb_SubTextures)
         {
             _bomb_Animation.addAnimation(Bomb.Ticking, new SpriteAnimation(
-                                new System.Collections.Generic.List<Subtexture>()
+                                new List<Subtexture>()
                                 {
                                         _bomb_SubTextures[0],
                                         _bomb_SubTextures[1],
