@@ -188,8 +188,8 @@ namespace NezBomber
             {
                 if (_getBricks.bricksToDraw[i] == 1)
                 {
-                    Point test = _tileMap.worldToTilePosition(_destructables.objects[i].position);
-                    NezBomber.destructableBricks.Add(new Point(test.X, test.Y));  // Add destructable bricks to tile in tileMap list
+                    Point brickTile = _tileMap.worldToTilePosition(_destructables.objects[i].position);
+                    NezBomber.destructableBricks.Add(brickTile);  // Add destructable bricks to tile in tileMap list
                     
                     var destructibleBrick = createEntity("brick" + _brickNumber);
                     _brickNumber++;
@@ -209,7 +209,7 @@ namespace NezBomber
             NezBomber.localPlayer_Animation = player.addComponent(new Sprite<Actor>(_localPlayer_Down_Subtextures[0]));
             NezBomber.localPlayer_Animation.renderLayer = -1;
 
-            LoadActorAnimations actor = new LoadActorAnimations(NezBomber.localPlayer_Animation, _localPlayer_Down_Subtextures, _localPlayer_Up_Subtextures, _localPlayer_Side_Subtextures);
+            new LoadActorAnimations(NezBomber.localPlayer_Animation, _localPlayer_Down_Subtextures, _localPlayer_Up_Subtextures, _localPlayer_Side_Subtextures);
 
             // Load ConnectedPlayers
             for (int i = 0; i < _numberOfPlayers; i++)
@@ -226,7 +226,7 @@ namespace NezBomber
                     NezBomber.connectedPlayer_Animation.renderLayer = -1;
 
                     // chPlayer
-                    LoadActorAnimations chPlayer = new LoadActorAnimations(NezBomber.connectedPlayer_Animation, _connectedPlayer_Down_Subtextures, _connectedPlayer_Up_Subtextures, _connectedPlayer_Side_Subtextures);
+                    new LoadActorAnimations(NezBomber.connectedPlayer_Animation, _connectedPlayer_Down_Subtextures, _connectedPlayer_Up_Subtextures, _connectedPlayer_Side_Subtextures);
                 }
             }
 
@@ -278,7 +278,7 @@ namespace NezBomber
                             _bomb_Animation.renderLayer = 0;
                         
                             // Bomb
-                            LoadBombAnimations Ticker = new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
+                            new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
                             _bomb_Animation.play(Bomb.Ticking);
 
                             _bombNumber++;
@@ -583,7 +583,7 @@ namespace NezBomber
                             NezBomber.bombsTicking.Add(bombTicker);
                             _bomb_Animation = bombExample.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));
                             _bomb_Animation.renderLayer = 0;
-                            LoadBombAnimations Ticker = new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
+                            new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
 
                             _bomb_Animation.play(Bomb.Ticking);
                         }
@@ -611,7 +611,6 @@ namespace NezBomber
                 if (collectObject != null)
                 {
                     collectObject.destroy();
-                    collectObject = null;
                 }
 
                 base.update();
