@@ -11,7 +11,7 @@ namespace NezBomber
         {
             using (TcpClient client = new TcpClient())
             {
-                client.Connect(NezBomber.serverIP, 2048);
+                client.Connect(NezBomber.serverIP, NezBomber.port);
                 NezBomber.stream = client.GetStream();
                 NezBomber.bfmt.Serialize(NezBomber.stream, new Request(RequestType.Greeting));
                 Thread.Sleep(100);

@@ -522,7 +522,7 @@ namespace NezBomber
                                 NezBomber.moveSpeed = 80;
                                 NezBomber.firePower = 2;
                             }
-                            else if (collect is CollectableMoreFire && NezBomber.firePower < 5)
+                            else if (collect is CollectableMoreFire && NezBomber.firePower < NezBomber.maxFirePower)
                             {
                                 NezBomber.firePower += 1;
                             }
