@@ -170,8 +170,8 @@ namespace NezBomber
             {
                 if (NezBomber.stream.DataAvailable)
                 {
-                    object tmp = NezBomber.bfmt.Deserialize(NezBomber.stream);
-                    if (tmp is StartGame)
+                    object message = NezBomber.bfmt.Deserialize(NezBomber.stream);
+                    if (message is StartGame)
                     {
                         start = true;
                     }
@@ -255,13 +255,13 @@ namespace NezBomber
             {
                 if(NezBomber.stream.DataAvailable == true)
                 {
-                    object tmp = NezBomber.bfmt.Deserialize(NezBomber.stream);
+                    object message = NezBomber.bfmt.Deserialize(NezBomber.stream);
 
                     lock (_rxLock)
                     {
-                        if(tmp is NewBomb)
+                        if(message is NewBomb)
                         {
-                            NewBomb newServerBomb = tmp as NewBomb;
+                            NewBomb newServerBomb = message as NewBomb;
                             NezBomber.bombPoints.Add(new Point(newServerBomb.x, newServerBomb.y));
 
                             // Adding ticking bomb from client who just placed bomb
@@ -284,9 +284,9 @@ namespace NezBomber
                             _bombNumber++;
                         }
 
-                        if(tmp is PlayerPosition)
+                        if(message is PlayerPosition)
                         {
-                            PlayerPosition moveThis = tmp as PlayerPosition;
+                            PlayerPosition moveThis = message as PlayerPosition;
                             NezBomber.moves.Add(moveThis); 
                         }
                     }
@@ -349,19 +349,19 @@ namespace NezBomber
                     Tile whatTile = detect_Tile(firePosition);
                     if (whatTile == Tile.Empty || whatTile == Tile.Destructable)
                     {
-                        var bombExplodeX = createEntity("FireTile" + _fireTileNumber, firePosition);
+                        var fireTile = createEntity("FireTile" + _fireTileNumber, firePosition);
                         _fireTileNumber++;
-                        bombExplodeX.tag = NezBomber.tagExplosion;
+                        fireTile.tag = NezBomber.tagExplosion;
                         
                         _fire_Texture = _fire_TextureX;
                         if (angle == 90 || angle == 270)
                             _fire_Texture = _fire_TextureY;
 
-                        var pwr = new Sprite(_fire_Texture);
-                        pwr.renderLayer = -2;
+                        var fireSprite = new Sprite(_fire_Texture);
+                        fireSprite.renderLayer = -2;
 
-                        bombExplodeX.addComponent(pwr);
-                        NezBomber.burningTiles.Add(new FireTicker(bombExplodeX.name, NezBomber.burnTime, firePosition));
+                        fireTile.addComponent(fireSprite);
+                        NezBomber.burningTiles.Add(new FireTicker(fireTile.name, NezBomber.burnTime, firePosition));
 
                         if (whatTile == Tile.Destructable)
                         {
@@ -446,9 +446,9 @@ namespace NezBomber
                 if (_explosionVector == bombsNow[j].position)
                 {
                     // detonate other bomb(s)
-                    foreach (var btickers in NezBomber.bombsTicking)
-                        if (bombsNow[j].position == btickers.position)
-                            btickers.timer = 0;
+                    foreach (var bombTicker in NezBomber.bombsTicking)
+                        if (bombsNow[j].position == bombTicker.position)
+                            bombTicker.timer = 0;
 
                     return Tile.Bomb;
                 }
@@ -559,15 +559,15 @@ namespace NezBomber
                         float xBomb = playerTile.X * _tileMap.tileWidth + (_tileMap.tileWidth * 0.5f);
                         float yBomb = playerTile.Y * _tileMap.tileHeight + (_tileMap.tileHeight * 0.5f);
 
-                        Vector2 eTpositionBomb = new Vector2(xBomb, yBomb);
+                        Vector2 bombPosition = new Vector2(xBomb, yBomb);
                         foreach (var bomb in NezBomber.bombsTicking)
-                            if (bomb.position == eTpositionBomb)
+                            if (bomb.position == bombPosition)
                                 noBombs = false;    // Tile already occupied by bomb, therefore no bomb will be placed.
 
                         if(noBombs && NezBomber.localPlayerBombs != 0)
                         {
                             NezBomber.localPlayerBombs--;
-                            var bombExample = createEntity("bomb" + _bombNumber, eTpositionBomb);
+                            var bomb = createEntity("bomb" + _bombNumber, bombPosition);
 
                             _sendingBomb = new NewBomb(playerTile, NezBomber.clientSetup.clientNumber);
                             NezBomber.bfmt.Serialize(NezBomber.stream, _sendingBomb);  //Send packet to server
@@ -576,12 +576,12 @@ namespace NezBomber
                             playerTile = new Point(_sendingBomb.x, _sendingBomb.y);
                             NezBomber.bombPoints.Add(playerTile);
 
-                            bombExample.tag = NezBomber.tagBomb;
+                            bomb.tag = NezBomber.tagBomb;
 
-                            BombTicker bombTicker = new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, eTpositionBomb);
+                            BombTicker bombTicker = new BombTicker("bomb" + _bombNumber, NezBomber.bombTime, bombPosition);
                             _bombNumber++;
                             NezBomber.bombsTicking.Add(bombTicker);
-                            _bomb_Animation = bombExample.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));
+                            _bomb_Animation = bomb.addComponent(new Sprite<Bomb>(_bomb_SubTextures[0]));
                             _bomb_Animation.renderLayer = 0;
                             new LoadBombAnimations(_bomb_Animation, _bomb_SubTextures);
 
